@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace ChessTournamentManager
+{
+    public partial class App : Application
+    {
+    }
+}
