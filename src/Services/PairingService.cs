@@ -407,7 +407,7 @@ public static class PairingService
         return down ? pScore > oScore : pScore < oScore;
     }
 
-    private static double ScoreBeforeRound(Player p, List<Pairing> history, int round)
+    public static double ScoreBeforeRound(Player p, List<Pairing> history, int round)
     {
         double s = 0;
         foreach (Pairing g in history.Where(x => x.Round < round && (ReferenceEquals(x.White, p) || ReferenceEquals(x.Black, p))))

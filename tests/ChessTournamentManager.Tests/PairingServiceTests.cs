@@ -75,4 +75,19 @@ public class PairingServiceTests
         var noPairing = Assert.Throws<InvalidOperationException>(() => PairingService.CreateSwissRound([a, b, c, d], allPlayed, 4));
         Assert.Contains("keine vollständige", noPairing.Message);
     }
+
+    [Fact]
+    public void ScoreBeforeRound_CountsWinsDrawsAndByes_NotOpenGames()
+    {
+        Player a = P(1), b = P(2), c = P(3), d = P(4);
+        var pairings = new List<Pairing>
+        {
+            G(1, a, b, "1-0"), G(2, c, a, "0-1"), G(3, a, d, "½-½"), G(4, a, null), G(5, b, a), G(5, c, d, "1/2-1/2"),
+        };
+
+        Assert.Equal(3.5, PairingService.ScoreBeforeRound(a, pairings, 6));
+        Assert.Equal(2, PairingService.ScoreBeforeRound(a, pairings, 3));
+        Assert.Equal(0, PairingService.ScoreBeforeRound(b, pairings, 6));
+        Assert.Equal(1, PairingService.ScoreBeforeRound(d, pairings, 6));
+    }
 }
