@@ -3,6 +3,7 @@ using System.Data;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
+using System.Windows.Data;
 using System.Windows.Media;
 using ChessTournamentManager.Models;
 using ChessTournamentManager.Services;
@@ -97,6 +98,13 @@ namespace ChessTournamentManager
                 AutoGenerateColumns = true,
                 RowHeight = 38,
                 FontSize = 14
+            };
+            // A generated column binds its name as a property path, where "/" in "ELO +/-" would
+            // split it; the row's indexer reads a column of any name.
+            grid.AutoGeneratingColumn += (_, e) =>
+            {
+                if (e.Column is DataGridBoundColumn column)
+                    column.Binding = new Binding($"[{e.PropertyName}]");
             };
             panel.Children.Add(grid);
 

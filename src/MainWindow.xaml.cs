@@ -35,12 +35,14 @@ public partial class MainWindow : Window
     }
 
     /// <summary>
-    /// Commits a pending grid edit, counts every player's points from the pairings and redraws the
-    /// grids, since Player raises no change events.
+    /// Commits a pending grid edit (or cancels one that cannot be committed), counts every
+    /// player's points from the pairings and redraws the grids, since Player raises no change
+    /// events.
     /// </summary>
     private void Refresh()
     {
-        PlayersGrid.CommitEdit(DataGridEditingUnit.Row, true);
+        if (!PlayersGrid.CommitEdit(DataGridEditingUnit.Row, true))
+            PlayersGrid.CancelEdit(DataGridEditingUnit.Row);
         foreach (var player in _tournament.Players)
             player.Points = PairingService.ScoreBeforeRound(player, _pairings, _tournament.CurrentRound + 1);
         PlayersGrid.Items.Refresh();
