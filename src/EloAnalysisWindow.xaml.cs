@@ -26,14 +26,14 @@ namespace ChessTournamentManager
             Calculate();
         }
 
-        private void Calculate()
+        private bool Calculate()
         {
             // K must be an integer from 1 to 100; on invalid input the previous _results stay in
-            // place and the grid is left unchanged.
+            // place, the grid is left unchanged and false is returned.
             if (!int.TryParse(KFactorBox.Text, out var k) || k < 1 || k > 100)
             {
                 MessageBox.Show("Bitte einen K-Faktor zwischen 1 und 100 eingeben.", "K-Faktor prüfen");
-                return;
+                return false;
             }
 
             _results = EloService.Calculate(_tournament.Players, _pairings, k);
@@ -41,6 +41,7 @@ namespace ChessTournamentManager
             // assigned again.
             ResultsGrid.ItemsSource = null;
             ResultsGrid.ItemsSource = _results;
+            return true;
         }
 
         private void Recalculate_Click(object sender, RoutedEventArgs e) => Calculate();
@@ -48,8 +49,8 @@ namespace ChessTournamentManager
         private void Apply_Click(object sender, RoutedEventArgs e)
         {
             // Recalculates with the current box value so an edited but not yet recalculated
-            // K-factor is what gets applied.
-            Calculate();
+            // K-factor is what gets applied; an invalid K-factor stops the apply.
+            if (!Calculate()) return;
 
             // Only rows with both ratings known and a nonzero difference are written back; unrated
             // players are left untouched.

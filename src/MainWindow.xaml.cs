@@ -117,7 +117,7 @@ public partial class MainWindow : Window
         {
             created = round == 1
                 ? PairingService.CreateFirstRoundSeededRandom(players)
-                : PairingService.CreateSwissRound(players, _pairings, round);
+                : PairingService.CreateSwissRound(players, _pairings, round, _tournament.Rounds);
         }
         catch (InvalidOperationException ex)
         {

@@ -54,7 +54,7 @@ public static class PairingService
         return result.OrderBy(p => p.IsBye ? int.MaxValue : p.Board).ToList();
     }
 
-    public static List<Pairing> CreateSwissRound(IReadOnlyList<Player> players, IEnumerable<Pairing> history, int round)
+    public static List<Pairing> CreateSwissRound(IReadOnlyList<Player> players, IEnumerable<Pairing> history, int round, int totalRounds)
     {
         List<Pairing> old = history.Where(p => p.Round < round).OrderBy(p => p.Round).ToList();
 
@@ -85,10 +85,10 @@ public static class PairingService
             ordered.Remove(bye);
         }
 
-        // GetLikelyFinalRound returns at least round, and it is greater only if history holds
-        // games from round or later, which the filter above removes. So finalRound is true for
-        // every round above 1, and the topscorer exemption in Compatible then applies.
-        bool finalRound = round > 1 && players.Count > 0 && round == GetLikelyFinalRound(players, old, round);
+        // The planned round count decides the final round; GetLikelyFinalRound returns at least
+        // round, so a round beyond the plan also counts as final. Only then does the topscorer
+        // exemption in Compatible apply.
+        bool finalRound = round > 1 && players.Count > 0 && round == Math.Max(totalRounds, GetLikelyFinalRound(players, old, round));
         List<PairChoice> solved = FindDutchPairing(ordered, old, round, finalRound);
         // The search returns an empty list when no full pairing exists, so this count check is
         // what reports that failure.
@@ -385,10 +385,11 @@ public static class PairingService
     private static bool InitialColourForOddTpn(List<Pairing> history)
     {
         // The first round-1 game that contains an odd start number shows which colour odd numbers
-        // received. With no such game, white is assumed.
+        // received; with two odd numbers, the lower one's colour counts, as in round 1. With no
+        // such game, white is assumed.
         foreach (Pairing g in history.Where(g => g.Round == 1 && !g.IsBye && g.White is not null && g.Black is not null).ToList())
         {
-            if (g.White!.StartNumber % 2 == 1) return true;
+            if (g.White!.StartNumber % 2 == 1 && (g.Black!.StartNumber % 2 == 0 || g.White.StartNumber < g.Black.StartNumber)) return true;
             if (g.Black!.StartNumber % 2 == 1) return false;
         }
         return true;
@@ -430,7 +431,7 @@ public static class PairingService
         history.Any(g => g.IsBye && ReferenceEquals(g.White, p));
 
     private static int UnplayedCount(Player p, List<Pairing> history) =>
-        history.Count(g => g.IsBye && ReferenceEquals(g.White, p));
+        history.Select(g => g.Round).Distinct().Count(r => !history.Any(g => g.Round == r && !g.IsBye && (ReferenceEquals(g.White, p) || ReferenceEquals(g.Black, p))));
 
     private static void ValidateNoRematchesOrThrow(List<Pairing> current, List<Pairing> history, int round)
     {

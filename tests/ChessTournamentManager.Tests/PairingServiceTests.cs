@@ -29,7 +29,7 @@ public class PairingServiceTests
         Player a = P(1, 2000, 1), b = P(2, 1900, 1), c = P(3, 1800, 0), d = P(4, 1700, 0);
         var history = new List<Pairing> { G(1, a, c, "1-0"), G(1, d, b, "0-1") };
 
-        var round = PairingService.CreateSwissRound([a, b, c, d], history, 2);
+        var round = PairingService.CreateSwissRound([a, b, c, d], history, 2, 5);
 
         Assert.Equal(2, round.Count);
         Assert.Contains(round, g => Meet(g, a, b));
@@ -50,10 +50,24 @@ public class PairingServiceTests
         // e has the fewest points, but like c and d it already had a bye.
         (a.Points, b.Points, c.Points, d.Points, e.Points) = (3, 1.5, 2, 1.5, 1);
 
-        var round = PairingService.CreateSwissRound([a, b, c, d, e], history, 4);
+        var round = PairingService.CreateSwissRound([a, b, c, d, e], history, 4, 5);
 
         Assert.Same(b, round.Single(g => g.IsBye).White);
         Assert.DoesNotContain(round, g => history.Any(h => !g.IsBye && Meet(h, g.White!, g.Black!)));
+    }
+
+    [Fact]
+    public void SwissRound_LetsTopscorersWithTheSameAbsoluteColourMeet_OnlyInTheFinalRound()
+    {
+        Player a = P(1, null, 2), b = P(2, null, 2), c = P(3, null, 0.5), d = P(4, null, 0.5), e = P(5, null, 0.5), f = P(6, null, 0.5);
+        // a and b had white twice and must get black.
+        var history = new List<Pairing>
+        {
+            G(1, a, c, "1-0"), G(1, b, d, "1-0"), G(1, e, f, "½-½"), G(2, a, e, "1-0"), G(2, b, f, "1-0"), G(2, d, c, "½-½"),
+        };
+
+        Assert.DoesNotContain(PairingService.CreateSwissRound([a, b, c, d, e, f], history, 3, 5), g => Meet(g, a, b));
+        Assert.Contains(PairingService.CreateSwissRound([a, b, c, d, e, f], history, 3, 3), g => Meet(g, a, b));
     }
 
     [Fact]
@@ -64,7 +78,7 @@ public class PairingServiceTests
         {
             G(1, a, b, "½-½"), G(1, c, null), G(2, a, c, "½-½"), G(2, b, null), G(3, b, c, "½-½"), G(3, a, null),
         };
-        var noBye = Assert.Throws<InvalidOperationException>(() => PairingService.CreateSwissRound([a, b, c], byes, 4));
+        var noBye = Assert.Throws<InvalidOperationException>(() => PairingService.CreateSwissRound([a, b, c], byes, 4, 5));
         Assert.Contains("Freilos", noBye.Message);
 
         Player d = P(4);
@@ -72,7 +86,7 @@ public class PairingServiceTests
         {
             G(1, a, b, "½-½"), G(1, c, d, "½-½"), G(2, c, a, "½-½"), G(2, d, b, "½-½"), G(3, a, d, "½-½"), G(3, b, c, "½-½"),
         };
-        var noPairing = Assert.Throws<InvalidOperationException>(() => PairingService.CreateSwissRound([a, b, c, d], allPlayed, 4));
+        var noPairing = Assert.Throws<InvalidOperationException>(() => PairingService.CreateSwissRound([a, b, c, d], allPlayed, 4, 5));
         Assert.Contains("keine vollständige", noPairing.Message);
     }
 
