@@ -38,15 +38,15 @@ namespace ChessTournamentManager
             // Ranked by points, then current rating with unrated counted as 0, then start number
             // as the final tie-break. After ratings are applied, the rating tie-break uses the new
             // values.
-            var ratingOrder = tournament.Players
+            var ranking = tournament.Players
                 .OrderByDescending(p => p.Points)
                 .ThenByDescending(p => p.Rating ?? 0)
                 .ThenBy(p => p.StartNumber)
                 .ToList();
 
-            for (int i = 0; i < ratingOrder.Count; i++)
+            for (int i = 0; i < ranking.Count; i++)
             {
-                var player = ratingOrder[i];
+                var player = ranking[i];
                 // Matched by reference, so a player without an entry in eloResults gets dashes for
                 // old rating and change.
                 var result = elo.FirstOrDefault(r => r.Player == player);

@@ -136,7 +136,7 @@ public static class PairingService
 
             // The anchor is the player with the fewest compatible opponents, so dead ends show up
             // early. Ties go to more points, then to the lower start number.
-            var anchors = remaining
+            var anchor = remaining
                 .Select(p => new
                 {
                     Player = p,
@@ -149,16 +149,16 @@ public static class PairingService
                 .ThenBy(x => x.Player.StartNumber)
                 .First();
 
-            Player a = anchors.Player;
+            Player a = anchor.Player;
             // If any remaining player has no compatible opponent, this branch cannot be completed,
             // so the search backtracks.
-            if (anchors.Candidates.Count == 0) return false;
+            if (anchor.Candidates.Count == 0) return false;
 
             ColourPref aPref = GetColourPreference(a, history);
             // Candidates are tried by smallest score gap first, then by float penalty, then by
             // colour penalty, then by start number. A strong or absolute preference that is missed
             // costs 4 and a mild one costs 1, so one strong miss outweighs three mild ones.
-            var ordered = anchors.Candidates
+            var ordered = anchor.Candidates
                 .Select(b =>
                 {
                     bool aWhite = AllocateColour(a, b, history);
