@@ -6,12 +6,12 @@ using ChessTournamentManager.Services;
 
 namespace ChessTournamentManager
 {
+    /// <summary>
+    /// Dialog that recalculates rating results from the given pairings with a user-chosen
+    /// K-factor and, on confirmation, writes the new ratings onto the players.
+    /// </summary>
     public partial class EloAnalysisWindow : Window
     {
-        /// <summary>
-        /// Dialog that recalculates rating results from the given pairings with a user-chosen
-        /// K-factor and, on confirmation, writes the new ratings onto the players.
-        /// </summary>
         private readonly Tournament _tournament;
         private readonly IEnumerable<Pairing> _pairings;
         private List<EloResult> _results = new();
@@ -64,7 +64,7 @@ namespace ChessTournamentManager
             }
 
             if (MessageBox.Show(
-                $"Die berechneten Werte werden als neue ELO-Werte in diesem Turnier übernommen.\n\nFortfahren?",
+                "Die berechneten Werte werden als neue ELO-Werte in diesem Turnier übernommen.\n\nFortfahren?",
                 "ELO-Werte übernehmen",
                 MessageBoxButton.YesNo,
                 MessageBoxImage.Question) != MessageBoxResult.Yes)

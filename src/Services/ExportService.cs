@@ -163,7 +163,7 @@ public static class ExportService
         // The ranking is computed again even when the standings section is off, because the cross
         // table and player records always appear. Their place numbers therefore match the
         // standings table whenever it is shown.
-        var ranked = FideTieBreakService.Calculate(tournament, pairingList).ToList();
+        var ranked = FideTieBreakService.Calculate(tournament, pairingList);
         html.AppendLine($"<section id=\"stm-cross-{id}\" class=\"stm-section\"><h3>Kreuztabelle</h3><div class=\"stm-scroll\"><table class=\"stm-cross\"><thead><tr><th>Pl.</th><th>Spieler</th><th>ELO/DWZ</th><th>Gesamtpunkte</th>");
         for (var i = 0; i < ranked.Count; i++) html.Append($"<th>{i + 1}</th>");
         html.AppendLine("</tr></thead><tbody>");

@@ -387,7 +387,7 @@ public static class PairingService
         // The first round-1 game that contains an odd start number shows which colour odd numbers
         // received; with two odd numbers, the lower one's colour counts, as in round 1. With no
         // such game, white is assumed.
-        foreach (Pairing g in history.Where(g => g.Round == 1 && !g.IsBye && g.White is not null && g.Black is not null).ToList())
+        foreach (Pairing g in history.Where(g => g.Round == 1 && !g.IsBye && g.White is not null && g.Black is not null))
         {
             if (g.White!.StartNumber % 2 == 1 && (g.Black!.StartNumber % 2 == 0 || g.White.StartNumber < g.Black.StartNumber)) return true;
             if (g.Black!.StartNumber % 2 == 1) return false;
