@@ -34,19 +34,19 @@ public static class PairingService
         bool firstTopPairGetsWhite = Random.Shared.Next(2) == 0;
         for (int board = 0; board < half; board++)
         {
-            Player n1 = top[board];
-            Player n2 = bottom[board];
-            // top1 is the board partner with the lower start number, and its colour decides the
-            // colour of both players on the board.
-            Player top1 = n1.StartNumber <= n2.StartNumber ? n1 : n2;
+            Player topPlayer = top[board];
+            Player bottomPlayer = bottom[board];
+            // lowerNumbered is the board partner with the lower start number, and its colour
+            // decides the colour of both players on the board.
+            Player lowerNumbered = topPlayer.StartNumber <= bottomPlayer.StartNumber ? topPlayer : bottomPlayer;
 
             // Colours alternate by start-number parity: odd start numbers get
             // firstTopPairGetsWhite and even ones get the opposite. For example, with true, start
             // numbers 1 and 3 get white on their boards and 2 gets black.
-            bool top1White = (top1.StartNumber % 2 == 1) ? firstTopPairGetsWhite : !firstTopPairGetsWhite;
-            bool n1AsWhite = ReferenceEquals(top1, n1) ? top1White : !top1White;
+            bool lowerNumberedWhite = (lowerNumbered.StartNumber % 2 == 1) ? firstTopPairGetsWhite : !firstTopPairGetsWhite;
+            bool topPlayerWhite = ReferenceEquals(lowerNumbered, topPlayer) ? lowerNumberedWhite : !lowerNumberedWhite;
 
-            AddPair(result, n1, n2, 1, board + 1, n1AsWhite);
+            AddPair(result, topPlayer, bottomPlayer, 1, board + 1, topPlayerWhite);
         }
 
         if (bye is not null) AddBye(result, bye, 1);
